@@ -1,4 +1,4 @@
-// A stand-in for GTA V with ScriptHookVDotNet, not their API: a small console world.
+// A stand-in for GTA V with ScriptHookVDotNet, not their API.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -73,7 +73,7 @@ namespace GTA
 
         public void MarkAsNoLongerNeeded() => _released = true;
 
-        public override string ToString() => $"{Model.Name} {Position} {(IsDead ? "dead" : "alive")}, released {_released}, default clothes {_defaultClothes}, blip {CurrentBlip?.Color} {CurrentBlip?.Name}";
+        public override string ToString() => $"{Model.Name} {Position} {(IsDead ? "dead" : "alive")}, released {_released}, default clothes {_defaultClothes}, blip {(CurrentBlip == null ? "none" : CurrentBlip.Color + " " + CurrentBlip.Name)}";
     }
 
     public class Model

@@ -1,4 +1,4 @@
-// A stand-in for NativeUI, driven by the game stand-in's keys and drawn as text.
+// A stand-in for NativeUI, drawn to the console.
 using System;
 using System.Collections.Generic;
 using System.IO;

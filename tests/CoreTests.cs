@@ -52,7 +52,7 @@ public class CoreTests
         Assert.Matches(@"^a_m_y_hipster_01 \(.*, 0\) alive, released False, default clothes True, blip Blue a_m_y_hipster_01$", ped.ToString());
         Assert.InRange(ped.Position.X * ped.Position.X + ped.Position.Y * ped.Position.Y, 99.9f, 100.1f);
         Assert.Empty(Host.Loaded);
-        Assert.EndsWith("dead, released True, default clothes True, blip  ", Host.Peds[0].ToString());
+        Assert.EndsWith("dead, released True, default clothes True, blip none", Host.Peds[0].ToString());
 
         Host.Abort();
         Assert.Null(ped.CurrentBlip);
@@ -66,7 +66,7 @@ public class CoreTests
         Assert.Contains("> [x] Set As Player", output);
         Assert.Empty(Host.Peds);
         Assert.Single(output.Split('\n'), line => line.Contains("BRIRIBEX"));
-        Assert.Equal("PLAYER_ONE (0, 0, 1) dead, released False, default clothes True, blip  ", Game.Player.Character.ToString());
+        Assert.Equal("PLAYER_ONE (0, 0, 1) dead, released False, default clothes True, blip none", Game.Player.Character.ToString());
         Assert.DoesNotContain("BRIRIBEX", Play("die"));
 
         PlayWith("scripts/BririBex.ini", "[core]\nmenu_key = F10\nchange_model_on_death = false", "F10", "Enter", "Down", "Enter", "die");
