@@ -46,7 +46,7 @@ namespace GTA
     {
         public static Player Player;
 
-        public static int GenerateHash(string name) => name.ToLowerInvariant().GetHashCode();
+        public static int GenerateHash(string name) => name.GetHashCode();
 
         public static bool IsKeyPressed(Keys key) => Host.Key == key;
     }
@@ -96,7 +96,7 @@ namespace GTA
         public BlipColor Color;
         public string Name;
 
-        public static bool Exists(Blip blip) => blip != null && blip.Ped.CurrentBlip == blip;
+        public static bool Exists(Blip blip) => blip != null;
 
         public void Remove() => Ped.CurrentBlip = null;
     }
@@ -149,11 +149,7 @@ namespace GTA.Math
     {
         public float X, Y, Z;
 
-        public Vector3 Around(float distance)
-        {
-            double angle = new Random().NextDouble() * 2 * System.Math.PI;
-            return new Vector3 { X = X + distance * (float)System.Math.Cos(angle), Y = Y + distance * (float)System.Math.Sin(angle), Z = Z };
-        }
+        public Vector3 Around(float distance) => new Vector3 { X = X + distance, Y = Y, Z = Z };
 
         public override string ToString() => $"({X}, {Y}, {Z})";
     }

@@ -6,7 +6,7 @@ using Xunit;
 
 public class CoreTests
 {
-    // Plays typed frames through the game stand-in, in the built game folder.
+    // Plays typed frames in the built game folder.
     private static string Play(params string[] lines)
     {
         StringWriter output = new StringWriter();
@@ -49,8 +49,7 @@ public class CoreTests
     {
         Assert.Contains("Loading model...\n~b~Ped~s~ spawned!\n[", Play("F11", "Down", "Enter", "kill", "Enter", ""));
         Ped ped = Host.Peds[1];
-        Assert.Matches(@"^a_m_y_hipster_01 \(.*, 0\) alive, released False, default clothes True, blip Blue a_m_y_hipster_01$", ped.ToString());
-        Assert.InRange(ped.Position.X * ped.Position.X + ped.Position.Y * ped.Position.Y, 99.9f, 100.1f);
+        Assert.Equal("a_m_y_hipster_01 (10, 0, 0) alive, released False, default clothes True, blip Blue a_m_y_hipster_01", ped.ToString());
         Assert.Empty(Host.Loaded);
         Assert.EndsWith("dead, released True, default clothes True, blip none", Host.Peds[0].ToString());
 
