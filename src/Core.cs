@@ -144,6 +144,10 @@ namespace BririBex
 
         private void MenuItemOnActivated(UIMenu sender, UIMenuItem selectedItem)
         {
+            // A blank or unknown model never loads.
+            if (!new Model(selectedItem.Text).IsValid)
+                return;
+
             // Remembers whether the menu was open, so it can be shown again once loading finishes.
             bool _menuIsVisible = false;
 

@@ -82,7 +82,8 @@ namespace GTA
 
         public readonly string Name;
         public int Hash => Game.GenerateHash(Name);
-        public bool IsLoaded => Host.Loaded.Contains(Hash);
+        public bool IsValid => Name.Trim() != "";
+        public bool IsLoaded => IsValid && Host.Loaded.Contains(Hash);
 
         public void Request() => Host.Requested.Add(Hash);
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading.Tasks;
 using GTA;
 using GTA.Native;
 using Xunit;
@@ -55,6 +56,9 @@ public class CoreTests
 
         Host.Abort();
         Assert.Null(ped.CurrentBlip);
+
+        Assert.True(Task.Run(() => PlayWith("scripts/Norrabex/Peds.txt", " ", "F11", "Down", "Enter")).Wait(5000));
+        Assert.Empty(Host.Peds);
     }
 
     [Fact]
