@@ -15,7 +15,7 @@ namespace BririBex
     {
         private bool _setAsPlayer;
         private Scaleform _loadingScaleform;
-        private Keys _keys = Keys.F11;
+        private Keys _menuKey = Keys.F11;
         private bool _changeModelOnDeath = true;
         private string _pedFilePath = @".\scripts\Norrabex\Peds.txt";
         private readonly UIMenu _menu = new UIMenu(string.Empty, "Select A Model");
@@ -82,7 +82,7 @@ namespace BririBex
         private void OnKeyUp(object sender, KeyEventArgs e)
         {
             // The key only opens the menu, since it is ignored whenever any menu is already open.
-            if (e.KeyCode != _keys || _menuPool.IsAnyMenuOpen())
+            if (e.KeyCode != _menuKey || _menuPool.IsAnyMenuOpen())
                 return;
 
             _menu.Visible = !_menu.Visible;
@@ -101,7 +101,7 @@ namespace BririBex
         private void ReadSettings()
         {
             // Keeps the field defaults for missing settings.
-            _keys = Settings.GetValue("core", "menu_key", _keys);
+            _menuKey = Settings.GetValue("core", "menu_key", _menuKey);
             _changeModelOnDeath = Settings.GetValue("core", "change_model_on_death", _changeModelOnDeath);
         }
 
