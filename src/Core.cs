@@ -149,11 +149,11 @@ namespace BririBex
                 return;
 
             // Remembers whether the menu was open, so it can be shown again once loading finishes.
-            bool _menuIsVisible = false;
+            bool menuWasVisible = false;
 
             if (_menuPool.IsAnyMenuOpen())
             {
-                _menuIsVisible = true;
+                menuWasVisible = true;
                 _menuPool.CloseAllMenus();
             }
 
@@ -172,7 +172,7 @@ namespace BririBex
 
             _loadingScaleform.Dispose();
 
-            if (_menuIsVisible)
+            if (menuWasVisible)
                 _menu.Visible = true;
 
             if (_setAsPlayer)
@@ -184,11 +184,11 @@ namespace BririBex
             {
                 // A point within 10 units of the player, moved down to ground height so the ped
                 // does not spawn in the air.
-                Vector3 playerPosition = Game.Player.Character.Position.Around(10f);
-                float groundHeight = World.GetGroundHeight(playerPosition);
-                playerPosition.Z = groundHeight;
+                Vector3 spawnPosition = Game.Player.Character.Position.Around(10f);
+                float groundHeight = World.GetGroundHeight(spawnPosition);
+                spawnPosition.Z = groundHeight;
 
-                Ped ped = World.CreatePed(pedModel, playerPosition);
+                Ped ped = World.CreatePed(pedModel, spawnPosition);
                 Blip pedBlip = ped.AddBlip();
                 pedBlip.Color = BlipColor.Blue;
                 pedBlip.Name = selectedItem.Text;
