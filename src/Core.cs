@@ -61,9 +61,7 @@ namespace BririBex
 
                 // Iterate over a copy, because the loop removes peds from the list and removing
                 // from a List inside its own foreach throws.
-                Ped[] spawnedPeds = _spawnedPeds.ToArray();
-
-                foreach (Ped ped in spawnedPeds)
+                foreach (Ped ped in _spawnedPeds.ToArray())
                 {
                     // Only dead peds that still have a blip get released and dropped from
                     // tracking.
@@ -185,8 +183,7 @@ namespace BririBex
                 // A point within 10 units of the player, moved down to ground height so the ped
                 // does not spawn in the air.
                 Vector3 spawnPosition = Game.Player.Character.Position.Around(10f);
-                float groundHeight = World.GetGroundHeight(spawnPosition);
-                spawnPosition.Z = groundHeight;
+                spawnPosition.Z = World.GetGroundHeight(spawnPosition);
 
                 Ped ped = World.CreatePed(pedModel, spawnPosition);
                 Blip pedBlip = ped.AddBlip();
